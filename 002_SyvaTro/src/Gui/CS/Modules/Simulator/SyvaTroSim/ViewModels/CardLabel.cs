@@ -1,0 +1,8 @@
+namespace SyvaTro.Gui.CS.Modules.Simulator.SyvaTroSim.ViewModels;
+
+public class CardLabel
+{
+    public CardLabel()
+    {
+    }
+}

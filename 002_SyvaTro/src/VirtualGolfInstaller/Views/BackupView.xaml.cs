@@ -1,0 +1,15 @@
+/*
+ * Code-behind for an empty view; the constructor only loads its markup.
+ */
+using System.Windows;
+using System.Windows.Controls;
+
+namespace SyvaTro.VirtualGolfInstaller.Views;
+
+public partial class BackupView : UserControl
+{
+    public BackupView()
+    {
+        this.InitializeComponent();
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows.Media;
+
+namespace SyvaTro.Windows.Converters
+{
+    public class BooleanToColorConverter : BooleanConverter<Color>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SyvaTro.Windows.Converters
+{
+    public class BooleanToDataTemplateConverter : BooleanConverter<DataTemplate>
+    {
+    }
+}

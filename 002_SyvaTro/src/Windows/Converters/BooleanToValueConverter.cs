@@ -1,0 +1,9 @@
+using System.Windows.Data;
+
+namespace SyvaTro.Windows.Converters
+{
+    [ValueConversion(typeof(bool), typeof(object))]
+    public class BooleanToValueConverter : BooleanConverter<object>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System.Windows.Data;
+
+#nullable enable
+
+namespace SyvaTro.Windows.Converters;
+
+[ValueConversion(typeof(object), typeof(int))]
+public class NullToIntegerConverter : NullConverter<int>
+{
+}
