@@ -52,7 +52,7 @@ namespace IxtaNia.Install
       var courseStreamingAssetsPath = Path.Combine(DataFolderPath, "StreamingAssets", "Courses");
       if (this.Config.CourseTypes.Any())
       {
-        FileSystem.CreateLinkedDirectory(courseStreamingAssetsPath, CoursesPath);
+        FileSystem.CreateLinkedDirectory(courseStreamingAssetsPath, CoursesPath, true);
       }
       else
       {
