@@ -4,7 +4,7 @@
  * leaving defaults to the caller.
  */
 using System.Diagnostics.CodeAnalysis;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 using Newtonsoft.Json;
 using SyvaTro.CS.Gui;
 

@@ -4,11 +4,10 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using JetBrains.Annotations;
 using Microsoft.Extensions.Logging;
-using NLog;
 using IxtaNia.Install;
 using SyvaTro.CS.Gui;
 using SyvaTro.Gui.CS.Modules.Simulator.SyvaTroSim.Services;
@@ -365,7 +364,7 @@ internal partial class MainViewModel : ViewModel
 	}
 
 	public Dictionary<ResourceType, Resource[]>? Resources { get; private set; }
-	public (string name, string[] courses) TaggedCourses { get; private set; }
+	public (string Collection, string[] News) TaggedCourses { get; private set; }
 
 	public string[] SelectedCourses
 	{

@@ -1,0 +1,11 @@
+namespace SyvaTro.VirtualGolfInstaller.Model;
+
+enum ResourceType
+{
+    Ignore,
+    Update,
+    Engine,
+    Practice,
+    Game,
+    Course
+}

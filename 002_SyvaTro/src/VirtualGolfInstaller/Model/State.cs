@@ -1,0 +1,12 @@
+namespace SyvaTro.VirtualGolfInstaller.Model;
+
+enum State
+{
+    Stopped,
+    Validating,
+    Downloading,
+    Cloning,
+    Installing,
+    Updating,
+    Stopping
+}

@@ -1,0 +1,11 @@
+namespace SyvaTro.Windows.Converters
+{
+    /// <summary>
+    /// How BooleanConverter combines several values.
+    /// </summary>
+    public enum BooleanOperator
+    {
+        And,
+        Or
+    }
+}
