@@ -65,9 +65,9 @@ namespace SyvaTro.Helpers
         public static string MakeRelative(string path, string root)
         {
             var file = new Uri(Path.GetFullPath(path));
-            // The trailing backslash marks the root as a folder; without it, MakeRelativeUri would
+            // The trailing separator marks the root as a folder; without it, MakeRelativeUri would
             // treat its last segment as a file and the result would climb one level too high.
-            var folder = new Uri(Path.GetFullPath(root) + "\\");
+            var folder = new Uri(Path.GetFullPath(root) + Path.DirectorySeparatorChar);
             var result = folder.MakeRelativeUri(file);
             // Unescaping turns %20 and similar back into characters, but separators stay as
             // forward slashes, e.g. "sub dir/f.txt".
