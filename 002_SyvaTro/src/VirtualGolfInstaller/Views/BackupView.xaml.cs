@@ -1,5 +1,5 @@
 /*
- * Code-behind for an empty view; the constructor only loads its markup.
+ * Code-behind for a view bound to the main view model; the constructor only loads its markup.
  */
 using System.Windows;
 using System.Windows.Controls;
