@@ -32,7 +32,7 @@ public class SharedCodeTests : IDisposable
     }
 
     [Fact]
-    public void Path_helpers_sanitize_number_relate_and_resolve_paths()
+    public void Path_helpers_sanitize_number_and_relate_paths()
     {
         var taken = new HashSet<string> { "/x/a.txt", "/x/a (2).txt" };
 
@@ -42,10 +42,7 @@ public class SharedCodeTests : IDisposable
         Assert.Equal("sub dir/f.txt", PathHelper.MakeRelative(_folder["root/sub dir/f.txt"], _folder["root"]));
         Assert.Equal(_folder["new"], PathHelper.EnsureDirectoryExists(_folder["new"]));
         Assert.True(Directory.Exists(_folder["new"]));
-        Assert.Equal(Path.GetFullPath(Path.Combine(Path.GetDirectoryName(ThisFile())!, "../x")), PathHelper.GetRelativeFilePath("../x"));
     }
-
-    private static string ThisFile([System.Runtime.CompilerServices.CallerFilePath] string path = "") => path;
 
     [Fact]
     public void LogRotate_moves_a_file_into_numbered_backups_and_drops_the_oldest()

@@ -1,4 +1,5 @@
 using IxtaNia.Install;
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -30,7 +31,7 @@ class OfflineInstallation
 
     public IList<InstallationResource> GetInstallationResources()
     {
-        var downloads = Directory.Exists(DownloadFolder) ? Directory.GetFiles(DownloadFolder, "*.zip") : new string[0];
+        var downloads = Directory.Exists(DownloadFolder) ? Directory.GetFiles(DownloadFolder, "*.zip") : Array.Empty<string>();
 
         return Installation.GetInstallationResources()
             .Concat(downloads.Select(x => IxtaNiaInstallation.GetResource(x)).Where(x => x != null).Select(x => new InstallationResource(x)))
