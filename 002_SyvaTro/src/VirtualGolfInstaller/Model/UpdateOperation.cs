@@ -38,6 +38,7 @@ class UpdateOperation : Operation
     {
         var executable = Program.Executable.FullName;
         var download = executable + ".update";
+        var extracted = download + ".d";
 
         totalProgress?.Report(new OperationProgress(1, 1));
         fileProgress?.Report(new OperationProgress(0, Resource.Size));
@@ -45,8 +46,12 @@ class UpdateOperation : Operation
         await DownloadService.DownloadFileAsync(Resource.Url, download, new DirectProgress<long>(progress => fileProgress?.Report(new OperationProgress(progress, Resource.Size))), token)
             .ConfigureAwait(false);
 
+        FileRoutines.ExtractZip(download, extracted, token: token);
+
         // A running executable cannot be overwritten, but it can be renamed.
         File.Move(executable, executable + ".old", true);
-        File.Move(download, executable);
+        File.Move(Path.Combine(extracted, Program.Executable.Name), executable);
+        File.Delete(download);
+        Directory.Delete(extracted, true);
     }
 }

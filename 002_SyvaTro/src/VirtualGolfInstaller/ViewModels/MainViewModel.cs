@@ -331,8 +331,7 @@ internal partial class MainViewModel : ViewModel
 
 			Log.LogInformation("Products: {products}", Resources.ToDictionary(x => x.Key.ToString(), x => x.Value.Length));
 
-			Resources.Remove(ResourceType.Update);
-			Update = null;
+			Update = new UpdateOperation(Resources.Remove(ResourceType.Update, out var updates) ? updates : Array.Empty<Resource>());
 
 			try
 			{
