@@ -116,13 +116,14 @@ public static class FileRoutines
         Log.LogDebug("Copying {path} to {destination}", source, destination);
         Directory.CreateDirectory(destination);
 
-        var files = sourceDirectory.GetFiles();
+        var files = sourceDirectory.GetFiles("*", SearchOption.AllDirectories);
         var copied = 0L;
         var total = files.Sum(static f => f.Length);
 
         foreach (var file in files)
         {
-            var fileInfo = new FileInfo(Path.Combine(destination, file.Name));
+            var fileInfo = new FileInfo(Path.Combine(destination, Path.GetRelativePath(sourceDirectory.FullName, file.FullName)));
+            fileInfo.Directory!.Create();
             var bytesCopied = 0L;
             CopyFile(file, fileInfo, None, (_, _, _, _, transferred) =>
             {

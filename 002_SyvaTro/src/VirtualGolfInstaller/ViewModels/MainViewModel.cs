@@ -171,6 +171,7 @@ internal partial class MainViewModel : ViewModel
 			if (SetProperty(ref _state, value))
 			{
 				OnPropertyChanged(string.Empty);
+				OnPropertyChanged(nameof(IsRunning));
 
 				switch (value)
 				{
@@ -386,11 +387,8 @@ internal partial class MainViewModel : ViewModel
 			_settings.AllCourses = value;
 			OnPropertyChanged(nameof(AllCourses));
 
-			if (value)
-			{
-				_downloadOp = null;
-				Validate();
-			}
+			_downloadOp = null;
+			Validate();
 		}
 	}
 
