@@ -101,6 +101,10 @@ public class InstallationTests : IDisposable
         Assert.Equal("2.0.0", installed.Version);
         var course = Assert.Single(_installation.GetCourses());
         Assert.Equal(("pebble_beach", "2.0.0", _folder["install/Courses/pebble_beach_2"]), (course.Identifier, course.Version, course.Path));
+
+        var prefix = _folder.Zip("zips/pebble.1.0.0.zip", ("pebble/pebble.unity3d", "scene"), ("pebble/pebble.description", "text"));
+        await _installation.Install(await Stage(_installation, prefix, CourseType.PG2Course));
+        Assert.Equal(new[] { "pebble", "pebble_beach" }, _installation.GetCourses().Select(x => x.Identifier));
     }
 
     [Fact]
@@ -132,6 +136,7 @@ public class InstallationTests : IDisposable
         Assert.Equal(new[] { "_ixtania 1.10.0", "st_andrews 1.0.0" }, _installation.CheckForUpdates(offered).Select(x => $"{x.Identifier} {x.Version}"));
         Assert.Equal("st_andrews", Assert.Single(_installation.CheckForUpdates(offered, UpdateKind.Courses)).Identifier);
         Assert.Equal("_ixtania", Assert.Single(_installation.CheckForUpdates(offered, UpdateKind.Executable)).Identifier);
+        Assert.Equal(3, new[] { 1, 2 }.FullOuterJoin(new[] { 2, 3 }, o => o, i => i, (o, i) => new object()).Count());
     }
 
     [Fact]
@@ -164,6 +169,7 @@ public class InstallationTests : IDisposable
 
         Assert.Equal(Installation.GetCheckSum(package.Url.LocalPath), package.Sha256);
         Assert.StartsWith("pebble_beach.1.0.0+", Path.GetFileName(package.Url.LocalPath));
+        Assert.Equal(package.Url, staged.Package(Path.GetRelativePath(Environment.CurrentDirectory, _folder["packages"])).Url);
         var copy = await new VirtualGolf2Installation(_folder["other"]).Stage(package);
         Assert.Equal("scene 1.0.0", File.ReadAllText(Path.Combine(copy.Path, "pebble_beach.unity3d")));
     }

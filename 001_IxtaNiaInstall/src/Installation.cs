@@ -448,7 +448,7 @@ namespace IxtaNia.Install
 
 			var size = new DirectoryInfo(StagingPath).GetFiles("*.*", SearchOption.AllDirectories).Sum(file => file.Length) / 1024;
 
-			var key = Registry.CurrentUser.CreateSubKey($@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{ComputeKey(InstallPath)}");
+			using var key = Registry.CurrentUser.CreateSubKey($@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{ComputeKey(InstallPath)}");
 
 			key.SetValue("DisplayName", "Contoso " + Config.ProductName);
 			key.SetValue("DisplayVersion", version);
@@ -518,7 +518,8 @@ namespace IxtaNia.Install
 		private static void RetryIfFailed(Action action, string message)
 		{
 			Policy
-				.Handle<AccessViolationException>()
+				.Handle<IOException>()
+				.Or<UnauthorizedAccessException>()
 				.WaitAndRetry(5,
 					attempt => TimeSpan.FromMilliseconds(250),
 					onRetry: (exception, _) => Log.Warn(exception, $"{message} failed. Retrying."))

@@ -156,7 +156,7 @@ namespace IxtaNia.Install
         {
           foreach (var directory in SafeEnumerateDirectories(CoursesPath, $"{stagedUpdate.Identifier}*"))
           {
-            if (directory != installPath)
+            if (directory != installPath && GetCourse(directory)?.Identifier == stagedUpdate.Identifier)
             {
               DeleteDirectory(directory);
             }

@@ -24,8 +24,9 @@ namespace IxtaNia.Install
 
 		public static IEnumerable<TResult> FullOuterJoin<TOuter, TInner, TKey, TResult>(this IEnumerable<TOuter> outer, IEnumerable<TInner> inner, Func<TOuter, TKey> outerKeySelector, Func<TInner, TKey> innerKeySelector, Func<TOuter, TInner, TResult> resultSelector)
 		{
-			return Enumerable.Union(outer.LeftOuterJoin(inner, outerKeySelector, innerKeySelector, resultSelector),
-				outer.RightOuterJoin(inner, outerKeySelector, innerKeySelector, resultSelector));
+			var outerKeys = outer.Select(outerKeySelector).ToHashSet();
+			return outer.LeftOuterJoin(inner, outerKeySelector, innerKeySelector, resultSelector)
+				.Concat(inner.Where(i => !outerKeys.Contains(innerKeySelector(i))).Select(i => resultSelector(default, i)));
 		}
 
 		public static IEnumerable<TSource> DistinctBy<TSource, TKey>(this IEnumerable<TSource> source, Func<TSource, TKey> keySelector)

@@ -40,7 +40,7 @@ namespace IxtaNia.Install
         Sha256 = checkSum,
         Size = new FileInfo(targetPath).Length,
         Type = update.Type,
-        Url = new Uri(targetPath)
+        Url = new Uri(Path.GetFullPath(targetPath))
       };
     }
   }

@@ -1,7 +1,8 @@
 /*
  * Linux implementation on Mono.Unix. Directory links are symbolic links and file links are hard
  * links. Any path whose entry is a symbolic link counts as a linked directory, whatever it points
- * at, and the target read back is the path stored in the link.
+ * at, and the target read back is the path stored in the link, taken from the link's folder when
+ * it is relative.
  */
 using Mono.Unix;
 using System.IO;
@@ -56,7 +57,7 @@ namespace IxtaNia.Install.IO
             // Any other kind of entry gives null.
             if (fsEntry is UnixSymbolicLinkInfo symLinkInfo)
             {
-                return symLinkInfo.ContentsPath;
+                return Path.Combine(Path.GetDirectoryName(link), symLinkInfo.ContentsPath);
             }
             return null;
         }
