@@ -85,12 +85,19 @@ public class InstallerModelTests : IDisposable
         Assert.Equal(new[] { "_vgengine-2.0.0", "pebble_beach-1.2.0" }, Identities(operation.Result.Resources));
 
         await operation.Execute();
+        await operation.ResourcesToInstall[0].Install(_pc);
 
         var staged = Assert.Single(_pc.GetStagedUpdates("pebble_beach"));
         Assert.Equal("1.2.0", staged.Version);
         Assert.Equal("scene 1.2.0", File.ReadAllText(Path.Combine(staged.Path, "pebble_beach.unity3d")));
         Assert.Equal("1.2.0", File.ReadAllText(Path.Combine(staged.Path, "version.txt")));
         Assert.False(new InstallOperation(_offline, _pc).IsExecutable);
+
+        var zip = _offline.GetDownloadPath(Offer("pebble_beach", "1.2.0"));
+        Assert.ThrowsAny<OperationCanceledException>(() => FileRoutines.ExtractZip(zip, _folder["cancelled"], token: new CancellationToken(true)));
+        Assert.False(File.Exists(_folder["cancelled/pebble_beach.unity3d"]));
+        Directory.CreateDirectory(_folder["taken/pebble_beach.unity3d"]);
+        Assert.Throws<UnauthorizedAccessException>(() => FileRoutines.ExtractZip(zip, _folder["taken"]));
         Assert.False(new InstallOperation(null, _pc, clean: true).IsExecutable);
     }
 

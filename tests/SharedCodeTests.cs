@@ -27,6 +27,9 @@ public class SharedCodeTests : IDisposable
         Assert.Equal("new", File.ReadAllText(target));
         Assert.Equal(_folder["out/a (3).txt"], FileSystem.Move(source, target, FileMoveMode.KeepBoth));
         Assert.Equal(_folder["out/b/a.txt"], new FileInfo(_folder["out/a (3).txt"]).MoveTo(_folder["out/b/a.txt"], FileMoveMode.Overwrite).FullName);
+        Assert.Equal(target, FileSystem.Move(target, target, FileMoveMode.Overwrite));
+        Assert.Equal(target, new FileInfo(target).MoveTo(target, FileMoveMode.Overwrite).FullName);
+        Assert.Equal("new", File.ReadAllText(target));
         Assert.Throws<InvalidEnumArgumentException>(() => FileSystem.Copy(target, target, (FileCopyMode)7));
         Assert.False(File.Exists(source));
     }
@@ -97,6 +100,7 @@ public class SharedCodeTests : IDisposable
 
         Assert.Equal("http://host/api/img/a.png", Self("http://host/api/layout").GetAbsoluteUri(new Uri("img/a.png", UriKind.Relative)).AbsoluteUri);
         Assert.Equal(_folder["layout/img/a.png"], Self(file).GetAbsoluteUri(new Uri("img/a.png", UriKind.Relative)).LocalPath);
+        Assert.Equal(_folder["layout/img/a.png"], Self(new Uri(file).AbsoluteUri).GetAbsoluteUri(new Uri("img/a.png", UriKind.Relative)).LocalPath);
         Assert.Equal(_folder["layout/img/a.png"], Self(_folder["layout"]).GetAbsoluteUri(new Uri("img/a.png", UriKind.Relative)).LocalPath);
         Assert.Equal("http://other/a.png", Self(file).GetAbsoluteUri(new Uri("http://other/a.png")).AbsoluteUri);
     }

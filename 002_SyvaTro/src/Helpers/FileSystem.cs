@@ -94,10 +94,7 @@ namespace SyvaTro.Helpers
                     destFileName = PathHelper.EnsureAvailable(destFileName);
                     break;
                 case FileMoveMode.Overwrite:
-                    // The target is deleted first because FileInfo.MoveTo without an overwrite
-                    // flag refuses an existing file; if the move then fails, the old target is
-                    // already gone.
-                    if (File.Exists(destFileName)) File.Delete(destFileName);
+                    // The move itself replaces an existing target, so it is kept if the move fails.
                     break;
                 default:
                     throw new InvalidEnumArgumentException(nameof(mode), (int)mode, typeof(FileMoveMode));
@@ -107,7 +104,7 @@ namespace SyvaTro.Helpers
             PathHelper.EnsureDirectoryExists(Path.GetDirectoryName(Path.GetFullPath(destFileName)));
 
             // Do the actual move
-            file.MoveTo(destFileName);
+            file.MoveTo(destFileName, mode == FileMoveMode.Overwrite);
             // FileInfo.MoveTo repoints the instance to its new location, so the same object is
             // returned, now describing the moved file.
             return file;
@@ -128,9 +125,7 @@ namespace SyvaTro.Helpers
                     destFileName = PathHelper.EnsureAvailable(destFileName);
                     break;
                 case FileMoveMode.Overwrite:
-                    // This is the same delete-then-move as MoveTo: the old target is lost even if
-                    // File.Move then throws, for example when the source is missing.
-                    if (File.Exists(destFileName)) File.Delete(destFileName);
+                    // As in MoveTo, the move itself replaces an existing target.
                     break;
                 default:
                     throw new InvalidEnumArgumentException(nameof(mode), (int)mode, typeof(FileMoveMode));
@@ -140,7 +135,7 @@ namespace SyvaTro.Helpers
             PathHelper.EnsureDirectoryExists(Path.GetDirectoryName(Path.GetFullPath(destFileName)));
 
             // Do the actual move
-            File.Move(sourceFileName, destFileName);
+            File.Move(sourceFileName, destFileName, mode == FileMoveMode.Overwrite);
             // In KeepBoth this is the numbered full path; in Overwrite it is the name as passed,
             // which may be relative.
             return destFileName;

@@ -154,6 +154,7 @@ public static class FileRoutines
             destinationRoot += Path.DirectorySeparatorChar;
         foreach (var entry in archive.Entries.Where(entry => !entry.IsDirectory))
         {
+            token.ThrowIfCancellationRequested();
             var entryProgress = 0L;
             var filename = Path.GetFileName(entry.Key);
 
@@ -217,6 +218,7 @@ public static class FileRoutines
         {
             Log.LogWarning("Failed to complete writing of {path}. Will delete", target);
             TryDeleteFile(target);
+            throw;
         }
     }
 

@@ -54,8 +54,8 @@ internal static class LogManager
                                                                                        var loggingConfiguration = new NLog.Config.LoggingConfiguration();
                                                                                        // Turns "X.log" into "X.{#}.log"; NLog replaces {#}
                                                                                        // with the archive number, giving for example
-                                                                                       // "X.1.log".
-                                                                                       var archive              = Path.ChangeExtension(logFile, ".{#}.log");
+                                                                                       // "X.1.log" beside the log.
+                                                                                       var archive              = Path.ChangeExtension(LogPath, ".{#}.log");
 
                                                                                        var layout =
                                                                                            @"${longdate}|${threadid}|${level:uppercase=true}|${logger}|${message}|${exception:format=Type,Message,StackTrace:separator=|}";
@@ -66,7 +66,7 @@ internal static class LogManager
                                                                                        // writes.
                                                                                        var fileTarget = new FileTarget
                                                                                                         {
-                                                                                                            FileName = LogPath, Layout = layout, ArchiveFileName = archive, ArchiveFileKind = FilePathKind.Relative,
+                                                                                                            FileName = LogPath, Layout = layout, ArchiveFileName = archive, ArchiveFileKind = FilePathKind.Absolute,
                                                                                                             ArchiveEvery = FileArchivePeriod.Day, ArchiveNumbering = ArchiveNumberingMode.Rolling, KeepFileOpen = true, MaxArchiveFiles = 10
                                                                                                         };
 

@@ -78,12 +78,14 @@ class InstallationResource
             throw new ArgumentNullException(nameof(destination));
 
         var temp = Path.Combine(Path.GetDirectoryName(destination)!, "extract.tmp");
+        if (Directory.Exists(temp))
+            Directory.Delete(temp, true);
         FileRoutines.ExtractZip(source, temp, progress, token);
 
         var extracted = new DirectoryInfo(temp).EnumerateFileSystemInfos().ToList();
         var extractedSubfolder = (extracted.Count == 1 && extracted[0] is DirectoryInfo f ? f.FullName : null);
         if (Directory.Exists(destination))
-            Directory.Delete(destination);
+            Directory.Delete(destination, true);
 
         if (Directory.Exists(extractedSubfolder))
         {

@@ -56,7 +56,7 @@ internal partial class CourseViewModel : ViewModel
     /// <summary>
     /// Courses is read from the main view model's resources each time rather than copied.
     /// </summary>
-    public IList<Resource> Courses => _main.Resources[Model.ResourceType.Course];
+    public IList<Resource> Courses => _main.Resources?.GetValueOrDefault(Model.ResourceType.Course) ?? Array.Empty<Resource>();
 
     public ObservableCollection<Resource> SelectedCourses { get; }
     public string                         Featured        { get; }

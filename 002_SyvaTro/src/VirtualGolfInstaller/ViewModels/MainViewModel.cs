@@ -409,7 +409,7 @@ internal partial class MainViewModel : ViewModel
 				? Resources.TryGetValue(ResourceType.Course, out var courses) ? courses.Select(x => x.Identifier).ToArray() : Array.Empty<string>()
 				: SelectedCourses, _offline);
 
-			CourseCount = Resources[ResourceType.Course].Length;
+			CourseCount = Resources.GetValueOrDefault(ResourceType.Course)?.Length ?? 0;
 			DownloadSummary = "Total bytes to download " + FileSystem.FormatFileSize(_downloadOp.TotalBytes);
 			DownloadResult = _downloadOp.Result;
 

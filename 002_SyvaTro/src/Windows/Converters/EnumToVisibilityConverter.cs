@@ -31,7 +31,7 @@ public class EnumToVisibilityConverter : MarkupExtension, IValueConverter
     public object Convert(object value, Type targetType, object? parameter, System.Globalization.CultureInfo culture)
     {
         if (parameter is not string parameterString) return DependencyProperty.UnsetValue;
-        if (!Enum.IsDefined(value.GetType(), value)) return DependencyProperty.UnsetValue;
+        if (value is null || !Enum.IsDefined(value.GetType(), value)) return DependencyProperty.UnsetValue;
 
         var parameterValue = Enum.Parse(value.GetType(), parameterString);
         return parameterValue.Equals(value) ? EqualVisibility : NotEqualVisibility;

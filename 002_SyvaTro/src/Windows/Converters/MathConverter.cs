@@ -61,23 +61,23 @@ namespace SyvaTro.Windows.Converters
             var v2 = values[1] == DependencyProperty.UnsetValue ? 0 : System.Convert.ToDouble(values[1], CultureInfo.InvariantCulture);
             object result = 0.0;
 
-            if (v2 != 0)
-                switch (parameter as string)
-                {
-                    case "+":
-                        result = v1 + v2;
-                        break;
-                    case "-":
-                        result = v1 - v2;
-                        break;
-                    case "*":
-                        result = v1 * v2;
-                        break;
-                    case "/":
-                    case "%":
+            switch (parameter as string)
+            {
+                case "+":
+                    result = v1 + v2;
+                    break;
+                case "-":
+                    result = v1 - v2;
+                    break;
+                case "*":
+                    result = v1 * v2;
+                    break;
+                case "/":
+                case "%":
+                    if (v2 != 0)
                         result = v1 / v2;
-                        break;
-                }
+                    break;
+            }
 
             if (targetType == typeof(int))
             {

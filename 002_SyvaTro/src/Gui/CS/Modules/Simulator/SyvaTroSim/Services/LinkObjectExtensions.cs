@@ -16,7 +16,7 @@ public static class LinkObjectExtensions
         var selfUri = new Uri(o.Links["self"].Href);
         if (selfUri.IsFile)
         {
-            var x = selfUri.OriginalString;
+            var x = selfUri.LocalPath;
             // An existing file resolves from its folder; any other path is treated as the folder
             // itself.
             if (File.Exists(x))
