@@ -97,13 +97,12 @@ namespace IxtaNia.Install
 		public IReadOnlyList<StagedUpdate> GetStagedUpdates(string identifier = null)
 		{
 			return SafeEnumerateDirectories(StagingPath)
-					.SelectMany(f => SafeEnumerateDirectories(f), (f, v) => new {f, v })
-					.Select(c => new { c.f, c.v, filename = GetFileName(c.f) })
+					.SelectMany(package => SafeEnumerateDirectories(package), (package, version) => new { package, version })
+					.Select(c => new { c.version, filename = GetFileName(c.package) })
 					.Where(c => (identifier is null || identifier == c.filename))
-					.Select(c => new { c.f, c.v, type = c.filename.Equals(Config.ExecutableIdentifier) ? Config.ExecutableType : Config.CourseTypes.FirstOrDefault() })
-					.Where(c => SemanticVersion.TryParse(GetFileName(c.v), out _))
-					.Select(c => new { c.f, c.v, c.type, u = new StagedUpdate(c.v, c.type) })
-					.Select(c => c.u)
+					.Select(c => new { c.version, type = c.filename.Equals(Config.ExecutableIdentifier) ? Config.ExecutableType : Config.CourseTypes.FirstOrDefault() })
+					.Where(c => SemanticVersion.TryParse(GetFileName(c.version), out _))
+					.Select(c => new StagedUpdate(c.version, c.type))
 				.ToArray();
 		}
 
@@ -181,8 +180,6 @@ namespace IxtaNia.Install
 			Directory.CreateDirectory(packageStagingPath);
 
 			var packageInstallPath = Combine(packageStagingPath, resource.Version);
-
-			InstalledResource info = new InstalledResource(resource);
 
 			if (Directory.Exists(packageInstallPath))
 			{
@@ -400,9 +397,8 @@ namespace IxtaNia.Install
 			algorithm = algorithm ?? SHA256.Create();
 
 			var hash = algorithm.ComputeHash(stream);
-			var sha3 = BitConverter.ToString(hash).Replace("-", "");
 
-			return sha3;
+			return BitConverter.ToString(hash).Replace("-", "");
 		}
 
 		protected static IEnumerable<string> SafeEnumerateDirectories(string path, bool recurse = false)

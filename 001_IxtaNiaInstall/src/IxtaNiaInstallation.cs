@@ -151,8 +151,7 @@ namespace IxtaNia.Install
       {
         var installPath = Path.Combine(CoursesPath, stagedUpdate.GetUnity3DName());
 
-        bool result = await InstallLink(installPath, stagedUpdate);
-        if (result)
+        if (await InstallLink(installPath, stagedUpdate))
         {
           foreach (var directory in SafeEnumerateDirectories(CoursesPath, $"{stagedUpdate.Identifier}*"))
           {
