@@ -20,7 +20,7 @@ class DownloadOperation : Operation
 
     public DownloadOperation(IDictionary<ResourceType, Resource[]> resources, string[] courses, OfflineInstallation destination, bool clean = true)
     {
-        var d = new List<Resource>();
+        var online = new List<Resource>();
         foreach (var type in ResourceTypes)
         {
             if (!resources.TryGetValue(type, out var resourceArray))
@@ -29,32 +29,32 @@ class DownloadOperation : Operation
             if (type == ResourceType.Course)
             {
                 var selected = courses.ToHashSet();
-                d.AddRange(resourceArray.Where(c => selected.Contains(c.Identifier)));
+                online.AddRange(resourceArray.Where(c => selected.Contains(c.Identifier)));
             }
             else
             {
-                d.AddRange(resourceArray);
+                online.AddRange(resourceArray);
             }
         }
 
         _destination = destination;
-        var e = destination == null ? new InstallationInfo() : new InstallationInfo(destination);
-        var downloadedIdentities = e.Resources.Select(x => x.Identity()).ToHashSet();
-        var f = d.Where(x => !downloadedIdentities.Contains(x.Identity())).ToArray();
-        var g = new List<InstallationResource>();
+        var downloaded = destination == null ? new InstallationInfo() : new InstallationInfo(destination);
+        var downloadedIdentities = downloaded.Resources.Select(x => x.Identity()).ToHashSet();
+        var toDownload = online.Where(x => !downloadedIdentities.Contains(x.Identity())).ToArray();
+        var toRemove = new List<InstallationResource>();
         if (clean && destination != null)
         {
-            var onlineIdentifiers = d.Select(x => x.Identity()).ToHashSet();
-            var identifierToRemove = e.Resources.Join(d, or => or.Identifier, dr => dr.Identifier, (or, dr) => (or: or, dr: dr))
-                .Where(b => b.dr.Version != b.or.Version && !onlineIdentifiers.Contains(b.or.Identity()))
+            var onlineIdentities = online.Select(x => x.Identity()).ToHashSet();
+            var outdated = downloaded.Resources.Join(online, or => or.Identifier, dr => dr.Identifier, (or, dr) => (or: or, dr: dr))
+                .Where(b => b.dr.Version != b.or.Version && !onlineIdentities.Contains(b.or.Identity()))
                 .Select(b => b.or);
-            g.AddRange(identifierToRemove);
+            toRemove.AddRange(outdated);
         }
 
-        ResourcesToRemove = g;
-        ResourcesToDownload = f;
+        ResourcesToRemove = toRemove;
+        ResourcesToDownload = toDownload;
         TotalBytes = ResourcesToDownload.Sum(x => x.Size);
-        Result = destination == null ? e : e.Remove(ResourcesToRemove).Add(ResourcesToDownload.Select(x => new InstallationResource(x)));
+        Result = destination == null ? downloaded : downloaded.Remove(ResourcesToRemove).Add(ResourcesToDownload.Select(x => new InstallationResource(x)));
     }
 
     public IReadOnlyList<InstallationResource> ResourcesToRemove { get; }

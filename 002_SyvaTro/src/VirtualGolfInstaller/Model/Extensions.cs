@@ -10,7 +10,7 @@ static class Extensions
     public static IList<InstallationResource> GetInstallationResources(this Installation installation) => installation.GetStagedUpdates()
         .Where(x => !x.Version.Contains("+")).Select(x => new InstallationResource(x)).ToArray();
 
-    public static string Identity(this StagedUpdate x) => $"{x.Identifier}-{x.Version}";
-    public static string Identity(this SyvaTro.Api.Range.Abstractions.Models.License.Resource x) => $"{x.Identifier}-{x.Version}";
-    public static string Identity(this InstallationResource x) => $"{x.Identifier}-{x.Version}";
+    public static string Identity(this StagedUpdate update) => $"{update.Identifier}-{update.Version}";
+    public static string Identity(this SyvaTro.Api.Range.Abstractions.Models.License.Resource resource) => $"{resource.Identifier}-{resource.Version}";
+    public static string Identity(this InstallationResource resource) => $"{resource.Identifier}-{resource.Version}";
 }

@@ -19,15 +19,15 @@ class InstallationInfo : IFormattable
     public InstallationInfo Add(IEnumerable<InstallationResource> resources)
     {
         var installed = Resources.Select(x => x.Identity()).ToHashSet();
-        var n = resources.Where(x => !installed.Contains(x.Identity())).ToArray();
-        return new InstallationInfo(Resources.Concat(n), FreeSpace - n.Sum(x => _useInstalledSize ? x.InstalledSize : x.Size), _useInstalledSize);
+        var added = resources.Where(x => !installed.Contains(x.Identity())).ToArray();
+        return new InstallationInfo(Resources.Concat(added), FreeSpace - added.Sum(x => _useInstalledSize ? x.InstalledSize : x.Size), _useInstalledSize);
     }
 
     public InstallationInfo Remove(IEnumerable<InstallationResource> resources)
     {
         var installed = Resources.Select(x => x.Identity()).ToHashSet();
-        var n = resources.Where(x => installed.Contains(x.Identity())).ToArray();
-        return new InstallationInfo(Resources.Except(n), FreeSpace + n.Sum(x => _useInstalledSize ? x.InstalledSize : x.Size), _useInstalledSize);
+        var removed = resources.Where(x => installed.Contains(x.Identity())).ToArray();
+        return new InstallationInfo(Resources.Except(removed), FreeSpace + removed.Sum(x => _useInstalledSize ? x.InstalledSize : x.Size), _useInstalledSize);
     }
 
     private InstallationInfo(IEnumerable<InstallationResource> resources, long freeSpace, bool useInstalledSize)

@@ -15,9 +15,9 @@ namespace SyvaTro.VirtualGolfInstaller.Model;
 class InstallationResource
 {
     private static readonly ILogger Log = LogManager.GetCurrentClassLogger();
-    private readonly StagedUpdate? _u;
-    private readonly Api.Range.Abstractions.Models.License.Resource? _r;
-    private string DebuggerDisplay => $"{this.Identity()}{(_r != null ? ".zip" : "")} ({FileSystem.FormatFileSize(Size)})";
+    private readonly StagedUpdate? _stagedUpdate;
+    private readonly Api.Range.Abstractions.Models.License.Resource? _resource;
+    private string DebuggerDisplay => $"{this.Identity()}{(_resource != null ? ".zip" : "")} ({FileSystem.FormatFileSize(Size)})";
 
     public string Identifier { get; }
     public string Version { get; }
@@ -29,13 +29,13 @@ class InstallationResource
         await Task.Run(() =>
         {
             var path = Path.Combine(installation.InstallPath, "staging", Identifier, Version);
-            if (_u != null)
+            if (_stagedUpdate != null)
             {
-                FileRoutines.CopyDirectory(_u.Path, path, progress, token);
+                FileRoutines.CopyDirectory(_stagedUpdate.Path, path, progress, token);
             }
-            else if (_r != null)
+            else if (_resource != null)
             {
-                ExtractZip(_r.Url.LocalPath, path, progress, token);
+                ExtractZip(_resource.Url.LocalPath, path, progress, token);
                 File.WriteAllText(Path.Combine(path, "version.txt"), Version);
             }
         }, token).ConfigureAwait(false);
@@ -43,33 +43,33 @@ class InstallationResource
 
     public void Delete()
     {
-        if (_u != null)
+        if (_stagedUpdate != null)
         {
-            Log.LogDebug("Deleting {path}", _u.Path);
-            Directory.Delete(_u.Path, true);
+            Log.LogDebug("Deleting {path}", _stagedUpdate.Path);
+            Directory.Delete(_stagedUpdate.Path, true);
         }
-        else if (_r != null)
+        else if (_resource != null)
         {
-            Log.LogDebug("Deleting {path}", _r.Url.LocalPath);
-            FileRoutines.TryDeleteFile(_r.Url.LocalPath);
+            Log.LogDebug("Deleting {path}", _resource.Url.LocalPath);
+            FileRoutines.TryDeleteFile(_resource.Url.LocalPath);
         }
     }
 
-    public InstallationResource(Api.Range.Abstractions.Models.License.Resource r)
+    public InstallationResource(Api.Range.Abstractions.Models.License.Resource resource)
     {
-        _r = r ?? throw new ArgumentNullException(nameof(r));
-        Identifier = r.Identifier;
-        Version = r.Version;
-        Size = r.Size;
-        InstalledSize = FileRoutines.IsZipFile(r.Url.LocalPath, out var uncompressedSize) ? uncompressedSize : Size;
+        _resource = resource ?? throw new ArgumentNullException(nameof(resource));
+        Identifier = resource.Identifier;
+        Version = resource.Version;
+        Size = resource.Size;
+        InstalledSize = FileRoutines.IsZipFile(resource.Url.LocalPath, out var uncompressedSize) ? uncompressedSize : Size;
     }
 
-    public InstallationResource(StagedUpdate u)
+    public InstallationResource(StagedUpdate stagedUpdate)
     {
-        _u = u ?? throw new ArgumentNullException(nameof(u));
-        Identifier = u.Identifier;
-        Version = u.Version;
-        Size = InstalledSize = new DirectoryInfo(u.Path).EnumerateFiles("*.*", SearchOption.AllDirectories).Sum(f => f.Length);
+        _stagedUpdate = stagedUpdate ?? throw new ArgumentNullException(nameof(stagedUpdate));
+        Identifier = stagedUpdate.Identifier;
+        Version = stagedUpdate.Version;
+        Size = InstalledSize = new DirectoryInfo(stagedUpdate.Path).EnumerateFiles("*.*", SearchOption.AllDirectories).Sum(f => f.Length);
     }
 
     private static void ExtractZip(string source, string destination, IProgress<OperationProgress>? progress = null, CancellationToken token = default)
@@ -83,7 +83,7 @@ class InstallationResource
         FileRoutines.ExtractZip(source, temp, progress, token);
 
         var extracted = new DirectoryInfo(temp).EnumerateFileSystemInfos().ToList();
-        var extractedSubfolder = (extracted.Count == 1 && extracted[0] is DirectoryInfo f ? f.FullName : null);
+        var extractedSubfolder = (extracted.Count == 1 && extracted[0] is DirectoryInfo directory ? directory.FullName : null);
         if (Directory.Exists(destination))
             Directory.Delete(destination, true);
 

@@ -609,7 +609,7 @@ internal partial class MainViewModel : ViewModel
 		State = state;
 		EstimatedTimeLeft = null;
 
-		var s = new Speedometer(30);
+		var speedometer = new Speedometer(30);
 
 		long remaining = operation.TotalBytes;
 		long previousProgress = 0;
@@ -630,11 +630,11 @@ internal partial class MainViewModel : ViewModel
 				remaining -= dif;
 				previousProgress = progress.Done;
 
-				if (s.Measure(dif) >= 10)
+				if (speedometer.Measure(dif) >= 10)
 				{
-					var speed = s.Speed;
+					var speed = speedometer.Speed;
 
-					total.Title = "Estimated time left: " + FormatTime(TimeSpan.FromSeconds(remaining / s.Speed));
+					total.Title = "Estimated time left: " + FormatTime(TimeSpan.FromSeconds(remaining / speed));
 					total.Speed = FileSystem.FormatFileSize((long)speed) + "/s";
 				}
 			}

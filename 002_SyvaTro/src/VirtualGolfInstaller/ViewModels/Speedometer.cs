@@ -7,8 +7,8 @@ internal class Speedometer
 {
     private readonly double _resolution;
     private readonly (TimeSpan time, double distance)[] _distances;
-    private int _i;
-    private int _c;
+    private int _index;
+    private int _count;
     private (TimeSpan time, double distance) _sample;
     private DateTime _prev = DateTime.Now;
 
@@ -18,7 +18,7 @@ internal class Speedometer
         _distances = new (TimeSpan, double)[samples];
     }
 
-    public double Speed => _distances.Take(_c).Average(tuple => tuple.distance / tuple.time.TotalSeconds);
+    public double Speed => _distances.Take(_count).Average(tuple => tuple.distance / tuple.time.TotalSeconds);
 
     public int Measure(double distance)
     {
@@ -29,15 +29,15 @@ internal class Speedometer
         _sample = (_sample.time + elapsed, _sample.distance + distance);
         if (_sample.time.TotalSeconds >= _resolution)
         {
-            _distances[_i] = _sample;
+            _distances[_index] = _sample;
 
-            _i = (_i + 1) % _distances.Length;
+            _index = (_index + 1) % _distances.Length;
             _sample = default;
 
-            if (_c < _distances.Length)
-                _c += 1;
+            if (_count < _distances.Length)
+                _count += 1;
         }
 
-        return _c;
+        return _count;
     }
 }

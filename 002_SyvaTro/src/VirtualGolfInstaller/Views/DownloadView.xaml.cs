@@ -22,9 +22,9 @@ public partial class DownloadView : UserControl
         {
             Program.Telemetry.TrackPageView("CourseSelection");
             var ctx = new CourseViewModel(vm);
-            var dlg = new CourseWindow { Owner = Window.GetWindow(this), DataContext = ctx }.ShowDialog();
+            var result = new CourseWindow { Owner = Window.GetWindow(this), DataContext = ctx }.ShowDialog();
             // A false or null result discards the edits, because they live only in ctx.
-            if (dlg == true)
+            if (result == true)
                 ctx.ApplySelection();
         }
     }
