@@ -16,13 +16,12 @@ namespace SyvaTro
         {
             if (reader.TokenType == JsonToken.Null) return null;
             var raw = JRaw.Create(reader);            
-            return (raw as JValue).ToString(CultureInfo.InvariantCulture);
+            return raw.ToString(CultureInfo.InvariantCulture);
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            string stringValue = (string)value;
-            writer.WriteRawValue(stringValue);
+            writer.WriteRawValue((string)value);
         }
     }    
 }

@@ -31,10 +31,10 @@ namespace SyvaTro.Helpers
         /// or keeping the copy.
         /// </summary>
         /// <param name="file">The file to copy.</param>
-        /// <param name="destfileName">The destination path.</param>
+        /// <param name="destFileName">The destination path.</param>
         /// <returns>The new <see cref="FileInfo"/></returns>
-        public static FileInfo CopyTo(this FileInfo file, string destfileName, FileCopyMode mode) => 
-            new FileInfo(Copy(file.FullName, destfileName, mode));
+        public static FileInfo CopyTo(this FileInfo file, string destFileName, FileCopyMode mode) => 
+            new FileInfo(Copy(file.FullName, destFileName, mode));
 
         /// <summary>
         /// Copies the file to the new destination, optionally overwriting the file
@@ -144,9 +144,8 @@ namespace SyvaTro.Helpers
         public static string FormatFileSize(long size)
         {
             var builder = new StringBuilder(100);
-            // The buffer holds 100 characters, and that size is passed so the API does not write
-            // past it.
-            StrFormatByteSize(size, builder, 100);
+            // The buffer's capacity is passed so the API does not write past it.
+            StrFormatByteSize(size, builder, builder.Capacity);
             return builder.ToString();
         }
     }

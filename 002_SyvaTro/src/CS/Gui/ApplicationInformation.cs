@@ -102,9 +102,9 @@ public static class ApplicationInformation
 
     public static string FrameworkVersion => VersionCache.GetOrAdd(nameof(FrameworkVersion), _ =>
     {
-        var v = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full", "Release", 0);
-        var n = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full", "Version", "?.?.?");
-        return $"{n} ({v})";
+        var release = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full", "Release", 0);
+        var version = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full", "Version", "?.?.?");
+        return $"{version} ({release})";
     });
     /// <summary>
     /// Gets the compile date of the project, using the linker timestamp.

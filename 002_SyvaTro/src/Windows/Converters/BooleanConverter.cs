@@ -28,7 +28,7 @@ namespace SyvaTro.Windows.Converters
         {
             if (value == null)
                 return null;
-            return (value is bool && (bool) value) || (value is string && bool.TryParse((string) value, out bool result) && result);
+            return value is true || (value is string text && bool.TryParse(text, out var result) && result);
         }
 
         public BooleanOperator Operator { get; set; }

@@ -10,18 +10,18 @@ namespace SyvaTro.Gui.CS.Modules.Simulator.SyvaTroSim.Services;
 
 public static class LinkObjectExtensions
 {
-    public static Uri GetAbsoluteUri(this LinkObject o, Uri uri)
+    public static Uri GetAbsoluteUri(this LinkObject linkObject, Uri uri)
     {
         if (uri == null || uri.IsAbsoluteUri) return uri;
-        var selfUri = new Uri(o.Links["self"].Href);
+        var selfUri = new Uri(linkObject.Links["self"].Href);
         if (selfUri.IsFile)
         {
-            var x = selfUri.LocalPath;
+            var path = selfUri.LocalPath;
             // An existing file resolves from its folder; any other path is treated as the folder
             // itself.
-            if (File.Exists(x))
-                x = Path.GetDirectoryName(x);
-            uri = new Uri(Path.Combine(x, uri.OriginalString));
+            if (File.Exists(path))
+                path = Path.GetDirectoryName(path);
+            uri = new Uri(Path.Combine(path, uri.OriginalString));
         }
         else
             uri = new Uri(selfUri, uri.OriginalString);
