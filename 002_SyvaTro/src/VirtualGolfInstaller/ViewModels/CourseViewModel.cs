@@ -38,8 +38,8 @@ internal partial class CourseViewModel : ViewModel
                                                      // Clear then one Add per course raises a change for
                                                      // each step, and every change rebuilds the summary.
                                                      SelectedCourses.Clear();
-                                                     foreach (var x in Courses.Where(c => main.TaggedCourses.News.Contains(c.Identifier)))
-                                                         SelectedCourses.Add(x);
+                                                     foreach (var course in Courses.Where(c => main.TaggedCourses.News.Contains(c.Identifier)))
+                                                         SelectedCourses.Add(course);
                                                  },
                                                  () => main.TaggedCourses.News?.Length > 0);
     }

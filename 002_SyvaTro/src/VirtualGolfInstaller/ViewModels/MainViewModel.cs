@@ -237,7 +237,6 @@ internal partial class MainViewModel : ViewModel
 			Log.LogInformation("Downloading products");
 			var service = await DownloadService.Create();
 
-			string type;
 			var layout = await service.GetLayout();
 
 			var courses = new HashSet<string>();
@@ -265,9 +264,7 @@ internal partial class MainViewModel : ViewModel
 								break;
 
 							case "VirtualGolf":
-								type = item.SubType ?? item.Identifier;
-
-								switch (type)
+								switch (item.SubType ?? item.Identifier)
 								{
 									case "OnCoursePractice" or "TPRange":
 										resourceCollection = practice;
